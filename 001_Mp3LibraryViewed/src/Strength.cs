@@ -4,6 +4,7 @@ namespace Mp3LibraryViewed
   public enum Strength
   {
     Normal,
-    Sticky
+    Sticky,
+    Indent
   }
 }

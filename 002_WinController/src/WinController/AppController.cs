@@ -76,15 +76,15 @@ namespace WinController {
         private void updateButton_Click(object sender, EventArgs e) {
             // Replace and WhatIf are combined as flags, so both may be set at once.
             UpdateMode mode=UpdateMode.Default;
-            if (replaceCheckBox.Checked) mode|=UpdateMode.Replace;
+            if (replaceCheckBox.Checked) mode|=UpdateMode.ReplaceExisting;
             if (whatifCheckBox.Checked) mode|=UpdateMode.WhatIf;
             // The art file names are reloaded from the text box on every run so edits since the
             // last run take effect.
             model.ClearArtFileNames();
             model.AddArtFileNames(fileNamesTextBox.Text);
-            // The size value is passed even when the limit checkbox is cleared; the checkbox only
-            // toggles the control's Enabled state. The up-down range is 20 to 9999, default 200.
-            model.UpdateCoversAsync(mode, rootNameTextBox.Text, (int)maxSizeUpDown.Value);
+            // The size value is passed only when the limit checkbox is checked; else no art is
+            // larger than the limit. The up-down range is 20 to 9999, default 200.
+            model.UpdateCoversAsync(mode, rootNameTextBox.Text, limitSizeCheckBox.Checked ? (int)maxSizeUpDown.Value : int.MaxValue);
         }
         
         private void cancelButton_Click(object sender, EventArgs e) { model.Cancel(); }
