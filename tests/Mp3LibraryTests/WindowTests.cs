@@ -61,7 +61,11 @@ namespace Mp3LibraryTests {
         [Test]
         public void VerboseAndLimitSizeBoxesSetTheLogAndTheSizeBox() {
             var verbose=(CheckBox)window.Controls.Find("verboseCheckBox", true)[0];
+            for (int line=0; line<20; line++) factory.Model.OnActionLogged("line "+line, Strength.Normal);
+            Application.DoEvents();
             verbose.Checked=false;
+            Application.DoEvents();
+            Assert.AreEqual(new[] { "line 19" }, Log());
             factory.Model.OnActionLogged("one", Strength.Normal);
             Assert.AreEqual(new[] { "one" }, Log());
             verbose.Checked=true;

@@ -16,7 +16,11 @@ namespace WinController {
             get { return isMultiline; }
             set {
                 isMultiline=value;
-                while (!isMultiline && Items.Count>1) Items.RemoveAt(0);
+                if (!isMultiline && Items.Count>1) {
+                    object latest=Items[Items.Count-1];
+                    Items.Clear();
+                    Items.Add(latest);
+                }
             }
         }
 
