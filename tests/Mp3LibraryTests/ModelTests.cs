@@ -15,12 +15,12 @@ namespace Mp3LibraryTests {
             public bool Question(string message, string caption) { return Answer; }
         }
 
-        /// <summary>An update of the folder tree at the given size; the log ends with the totals.</summary>
-        private static List<string> Update(UpdateMode mode, string root, int maxPicSize=200) {
+        /// <summary>An update of the folder tree at size 200; the log ends with the totals.</summary>
+        private static List<string> Update(UpdateMode mode, string root) {
             var log=new List<string>();
             using (var model=new Mp3LibraryModel()) {
                 model.ActionLogged+=(message, strength) => log.Add(message);
-                model.UpdateCovers(mode, root, maxPicSize);
+                model.UpdateCovers(mode, root, 200);
                 log.Add(model.GetTotals());
             }
             return log;
