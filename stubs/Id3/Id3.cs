@@ -62,14 +62,14 @@ namespace Id3
     /// <summary>Lets TagLib read and write the one stream that this file holds open.</summary>
     private class StreamAbstraction : TagLib.File.IFileAbstraction
     {
-      private Stream stream;
+      private FileStream stream;
 
-      public StreamAbstraction(Stream stream)
+      public StreamAbstraction(FileStream stream)
       {
         this.stream = stream;
       }
 
-      public string Name { get { return ((FileStream)stream).Name; } }
+      public string Name { get { return stream.Name; } }
       public Stream ReadStream { get { return stream; } }
       public Stream WriteStream { get { return stream; } }
       public void CloseStream(Stream stream) { }
