@@ -88,10 +88,12 @@ namespace Mp3LibraryTests {
             Library.Mp3(root, "notag.mp3", 0);
             Library.Mp3(root, "v24.mp3", 4);
             Library.Mp3(root, "unicode.mp3", 3, true);
-            var log=Update(UpdateMode.Default, root);
-            Assert.AreEqual("---- 0 added covers, 0 replaced covers, 4 untouched files, 0 errors ----", log[4]);
+            List<string> log;
+            using (File.Open(Library.Mp3(root, "locked.mp3"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) log=Update(UpdateMode.Default, root);
+            Assert.AreEqual("---- 0 added covers, 0 replaced covers, 5 untouched files, 0 errors ----", log[5]);
             Assert.AreEqual(1, log.FindAll(line => line.StartsWith("Ignored read-only file: ")).Count);
             Assert.AreEqual(3, log.FindAll(line => line.StartsWith("Ignored file missing v2.3/8859-1 tag: ")).Count);
+            Assert.AreEqual(1, log.FindAll(line => line.StartsWith("Ignored unreadable file: ")).Count);
         }
 
         [Test]
