@@ -424,10 +424,8 @@ namespace Mp3Library
     private void LogException(bool isWhatif, string artFullName,
       string errorMessage)
     {
-      string message;
-      message = (isWhatif ? "*What-if* " : "") + "** ERROR: " + errorMessage +
-        " ** " + artFullName;
-      OnActionLogged(message, Strength.Sticky);
+      OnActionLogged((isWhatif ? "*What-if* " : "") + "** ERROR: " +
+        errorMessage + " ** " + artFullName, Strength.Sticky);
     }
 
     /// <summary>
