@@ -17,22 +17,29 @@ namespace Id3
 
   public enum Id3TextEncoding { Iso8859_1, Unicode }
 
-  /// <summary>An MP3 file, open for reading or for reading and writing, until disposed.</summary>
+  /// <summary>
+  /// An MP3 file, opened for reading or for reading and writing by GetTag, until disposed.
+  /// </summary>
   public class Mp3File : IDisposable
   {
+    private string fileName;
+    private FileAccess access;
     private FileStream stream;
     private TagLib.File file;
 
-    /// <summary>Opens the file; throws when it can't.</summary>
     public Mp3File(string fileName, Mp3Permissions permissions)
     {
-      stream = new FileStream(fileName, FileMode.Open, permissions == Mp3Permissions.Read ?
-        FileAccess.Read : FileAccess.ReadWrite, FileShare.Read);
+      this.fileName = fileName;
+      access = permissions == Mp3Permissions.Read ? FileAccess.Read : FileAccess.ReadWrite;
     }
 
-    /// <summary>Returns the ID3v2 tag as it is on disk, or null when the file has none.</summary>
+    /// <summary>
+    /// Opens the file and returns its ID3v2 tag as it is on disk, or null when it has none; throws
+    /// when the file can't be opened or read.
+    /// </summary>
     public Id3Tag GetTag(Id3TagFamily family)
     {
+      stream = new FileStream(fileName, FileMode.Open, access, FileShare.Read);
       file = TagLib.File.Create(new StreamAbstraction(stream), "taglib/mp3", ReadStyle.None);
       // TagLib makes empty tags in memory for a file without them.
       if ((file.TagTypesOnDisk & TagTypes.Id3v2) == 0) return null;
@@ -56,7 +63,7 @@ namespace Id3
 
     public void Dispose()
     {
-      stream.Dispose();
+      if (stream != null) stream.Dispose();
     }
 
     /// <summary>Lets TagLib read and write the one stream that this file holds open.</summary>

@@ -206,17 +206,7 @@ namespace Mp3Library
       // What-if opens read-only so no file can be changed.
       Mp3Permissions permissions = (mode & UpdateMode.WhatIf) != 0 ?
         Mp3Permissions.Read : Mp3Permissions.ReadWrite;
-      Mp3File mp3;
-      try
-      {
-        mp3 = new Mp3File(fileName, permissions);
-      }
-      catch (Exception)
-      {
-        ++this.CountSkips;
-        return FileAction.IgnoredCantOpen;
-      }
-      using (mp3)
+      using (Mp3File mp3 = new Mp3File(fileName, permissions))
       {
         Id3Tag tags;
         try
